@@ -1,0 +1,12 @@
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+namespace BELBEVIO.Controls
+{
+    /// <summary>
+    /// Empty subclass that gives platform renderers a type to target.
+    /// </summary>
+    public class NativeListView : ListView
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BELBEVIO.Theming
+{
+    public partial class ElementStyling : ResourceDictionary
+    {
+        public ElementStyling()
+        {
+            // Loads the XAML-declared styles; without it the dictionary stays empty.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace BELBEVIO.Timeline
+{
+    public partial class TimelinePage : ContentPage
+    {
+    }
+}
