@@ -11,7 +11,7 @@ namespace BELBEVIO
     {
         Task<UserInfo> GetUser();
         Task SignIn(UserInfo userInfo);
-        Task SignOut(SignOutReason reason);
+        Task SignOut(SignOutReason reason = SignOutReason.UserLoggingOut);
         Task Refresh(UserInfo userInfo);
         IObservable<UserInfo> WhenUserSignedIn();
         /// <summary>

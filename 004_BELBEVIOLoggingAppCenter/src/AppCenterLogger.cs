@@ -17,6 +17,8 @@ namespace BELBEVIO.Logging.AppCenter
             // secret per platform, so the same code starts Analytics and Crashes on both iOS and
             // Android.
             Microsoft.AppCenter.AppCenter.Start("ios=YOUR_IOS_APP_SECRET;android=YOUR_ANDROID_APP_SECRET", typeof(Analytics), typeof(Crashes));
+            this.signInSub = profile.WhenUserSignedIn().Subscribe(OnSignIn);
+            this.signOutSub = profile.WhenUserSignedOut().Subscribe(_ => OnSignOut());
         }
 
         private async void OnSignIn(UserInfo user)

@@ -26,7 +26,7 @@ namespace BELBEVIO.Device.Impl
         }
 
         public IObservable<UserInfo> WhenUserSignedIn() => this.signInSubject;
-        public IObservable<(UserInfo user, SignOutReason error)> WhenUserSignedOut() => this.signOutSubject;
+        public IObservable<(UserInfo, SignOutReason)> WhenUserSignedOut() => this.signOutSubject;
 
         public async Task<UserInfo> GetUser()
         {
