@@ -7,7 +7,6 @@ using BELBEVIO.Theming;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ReactiveUI;
-using Rg.Plugins.Popup.Extensions;
 using Timer = System.Timers.Timer;
 
 namespace BELBEVIO.Account

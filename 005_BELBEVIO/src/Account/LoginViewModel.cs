@@ -144,7 +144,7 @@ namespace BELBEVIO.Account
             {
                 this.PageState = LoginPageState.Loading;
                 var auth = await this.accounts.Authenticate(this.Email, this.Password);
-                if (auth.Status == AuthStatus.Success)
+                if (auth.Status == AuthStatus.Ok)
                 {
                     // The offer to enable biometrics comes after a successful password sign-in and
                     // before navigation. Whatever the user chooses there, navigation still
@@ -152,7 +152,7 @@ namespace BELBEVIO.Account
                     await this.TryBiometrics();
                     await this.DoStartingNav();
                 }
-                else if (auth.Status == AuthStatus.IncompleteApplication)
+                else if (auth.Status == AuthStatus.NoReferenceNumber)
                 {
                     var goToApp = await this.core.Dialogs.Confirm(
                         this.core.Localize["AppNotSubmitted"],
@@ -175,9 +175,9 @@ namespace BELBEVIO.Account
                 }
                 else
                 {
-                    // ApplicationPending gets its own message. Every other non-success status
+                    // Wgp gets its own message. Every other non-success status
                     // shows the generic login failure.
-                    var msg = auth.Status == AuthStatus.ApplicationPending
+                    var msg = auth.Status == AuthStatus.Wgp
                         ? "WGPError"
                         : "LoginFailure";
 
@@ -221,7 +221,7 @@ namespace BELBEVIO.Account
                 this.PageState = LoginPageState.Cancelled;
                 // A declined or failed biometric check signs the stored profile out, so the user
                 // must enter a password.
-                await this.core.Profile.SignOut(SignOutReason.Cancelled);
+                await this.core.Profile.SignOut(SignOutReason.UserLoggingOut);
                 return;
             }
             await this.DoStartingNav();
@@ -242,7 +242,7 @@ namespace BELBEVIO.Account
             // enabled. Android always goes straight to the timeline.
             if (this.device.RuntimePlatform != RuntimePlatform.Android)
             {
-                if (await this.notifications.GetStatus() != NotificationState.Enabled)
+                if (await this.notifications.GetStatus() != NotificationState.Granted)
                     next = "../NotificationPage";
             }
 

@@ -56,9 +56,9 @@ namespace BELBEVIO.Account
                 // DateOfBirth.Value cannot throw here, because the command only runs when the date
                 // is non-null and not DateTime.MinValue.
                 var result = await this.account.ForgotPassword(this.Email, this.DateOfBirth.Value);
-                // Only a Ready response goes on to the chosen reset path. Every other response is
+                // Only a Success response goes on to the chosen reset path. Every other response is
                 // shown to the user as a localized alert, and the screen stays open.
-                if (result.Response == ForgotPasswordResponse.Ready)
+                if (result.Response == ForgotPasswordResponse.Success)
                 {
                     await onSuccess(result);
                     return;

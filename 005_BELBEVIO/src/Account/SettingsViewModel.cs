@@ -68,9 +68,9 @@ namespace BELBEVIO.Account
                 {
                     var status = await this.notifications.GetStatus();
 
-                    // Only Disabled asks for permission; Denied and Authorized both open the
+                    // Only NotDetermined asks for permission; Denied and Granted both open the
                     // device settings instead.
-                    if (status == NotificationState.Disabled)
+                    if (status == NotificationState.NotDetermined)
                     {
                          await this.notifications.RequestPermission();
                          // Re-read the status afterwards so the caption shows what the user chose
@@ -129,11 +129,11 @@ namespace BELBEVIO.Account
             // Any other status leaves NotificationsText unchanged.
             switch (status) 
             {
-                case NotificationState.Disabled:
+                case NotificationState.NotDetermined:
                 case NotificationState.Denied:
                     this.NotificationsText = this.Localize["EnableNotifications"];
                     break;
-                case NotificationState.Authorized:
+                case NotificationState.Granted:
                     this.NotificationsText = this.Localize["DisableNotifications"];
                     break;
             }

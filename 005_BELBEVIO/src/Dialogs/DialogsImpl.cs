@@ -12,6 +12,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace BELBEVIO.Dialogs {
+    using Device = Xamarin.Forms.Device;
+
     public class DialogsImpl : IDialogs {
         private readonly ILocalize localize;
 

@@ -1,4 +1,3 @@
-using Prism.Common;
 using BELBEVIO.Theming;
 using Xamarin.Forms;
 

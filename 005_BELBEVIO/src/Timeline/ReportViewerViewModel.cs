@@ -1,6 +1,5 @@
 using Prism.Ioc;
 using System;
-using Prism.Logging;
 using Prism.Navigation;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using System;
 using System.Globalization;
 using Prism.Ioc;
-using BELBEVIO.Data.Messages;
 
 namespace BELBEVIO.Timeline
 {

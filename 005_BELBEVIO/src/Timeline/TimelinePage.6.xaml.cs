@@ -2,6 +2,8 @@ using BELBEVIO.Controls;
 using Xamarin.Forms;
 
 namespace BELBEVIO.Timeline {
+	using Device = Xamarin.Forms.Device;
+
 	public partial class TimelinePage : ContentPage {
 		private DataTemplate CreateTimelineItemTemplate() {
 			return new DataTemplate(CreateTimelineItemView);

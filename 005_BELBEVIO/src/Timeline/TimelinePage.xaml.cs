@@ -1,19 +1,15 @@
 namespace BELBEVIO.Timeline
 {
     using Controls;
-    using Infrastructure.Animations;
     using ReactiveUI;
     using Rg.Plugins.Popup.Services;
     using System;
     using System.Linq;
     using System.Reactive.Linq;
     using System.Threading.Tasks;
-    using BELBEVIO.Common.Extensions;
-    using BELBEVIO.Infrastructure.ViewModels;
     using Xamanimation;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
-    using static Constants;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TimelinePage : ContentPage
@@ -24,6 +20,9 @@ namespace BELBEVIO.Timeline
         public TimelinePage()
         {
             InitializeComponent();
+            // The document rows that TimelinePage.6 builds; the item template's detail list takes
+            // them as a DynamicResource.
+            Resources["TimelineDetailTemplate"] = CreateTimelineItemTemplate();
         }
 
         protected override void OnAppearing()

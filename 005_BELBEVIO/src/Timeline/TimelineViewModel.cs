@@ -45,14 +45,14 @@ namespace BELBEVIO.Timeline
             {
                 var status = await notifications.GetStatus();
                 // A re-requestable state asks again and keeps the warning only if the request
-                // returns true; a denied state can only be changed from the system settings.
+                // is refused; a denied state can only be changed from the system settings.
                 switch (status)
                 {
-                    case NotificationState.ReRequestable:
+                    case NotificationState.NotDetermined:
                         var request = await notifications.RequestPermission();
-                        ShowNotificationWarning = request;
+                        ShowNotificationWarning = !request;
                         break;
-                    case NotificationState.Requested:
+                    case NotificationState.Granted:
                         ShowNotificationWarning = false;
                         break;
                     case NotificationState.Denied:
@@ -129,7 +129,7 @@ namespace BELBEVIO.Timeline
             if (!hasDismissedNotificationWarning)
             {
                 var status = await notifications.GetStatus();
-                ShowNotificationWarning = status != NotificationState.Requested;
+                ShowNotificationWarning = status != NotificationState.Granted;
                 if (ShowNotificationWarning)
                 {
                     NotificationWarningStatus = NotificationWarningStatus.Show;
@@ -198,7 +198,7 @@ namespace BELBEVIO.Timeline
             catch (ApiException)
             {
                 await core.Dialogs.Alert(Localize["SessionExpired"]).ToTask();
-                await profile.SignOut(SignOutReason.Session);
+                await profile.SignOut(SignOutReason.TokenExpired);
                 await navigation.NavigateAsync("LoginPage");
             }
             catch (Exception e)

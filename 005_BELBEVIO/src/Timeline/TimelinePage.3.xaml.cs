@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace BELBEVIO.Timeline
-{
-    public partial class TimelinePage : ContentPage
-    {
-    }
-}
