@@ -33,9 +33,7 @@ namespace Acr.Settings
         public T Bind<T>() where T : INotifyPropertyChanged, new()
         {
             var obj = new T();
-            var stored = File.Exists(FilePath)
-                ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
-                : new Dictionary<string, JsonElement>();
+            var stored = Load();
             foreach (var property in typeof(T).GetProperties())
             {
                 if (property.CanWrite && stored.TryGetValue(typeof(T).Name + "." + property.Name, out var value))
@@ -47,10 +45,16 @@ namespace Acr.Settings
                 var property = typeof(T).GetProperty(e.PropertyName);
                 if (property == null)
                     return;
+                stored = Load();
                 stored[typeof(T).Name + "." + e.PropertyName] = JsonSerializer.SerializeToElement(property.GetValue(sender), property.PropertyType);
                 File.WriteAllText(FilePath, JsonSerializer.Serialize(stored));
             };
             return obj;
         }
+
+        // Read again before each save, so that another bound object's changes are kept.
+        static Dictionary<string, JsonElement> Load() => File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
+            : new Dictionary<string, JsonElement>();
     }
 }
