@@ -11,6 +11,7 @@ using BELBEVIO.Device;
 using BELBEVIO.Device.Impl;
 using BELBEVIO.Dialogs;
 using BELBEVIO.Host.Platform;
+using BELBEVIO.Timeline;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -107,7 +108,7 @@ namespace BELBEVIO.Tests
                 if (value != null && !Equals(value, false))
                     return value;
             }
-            var shown = await Run(() => string.Join(" > ", Screen.ShownPages().Select(p => p.GetType().Name)));
+            var shown = await Run(() => string.Join(" > ", Screen.ShownPages().Select(p => p.GetType().Name + (p.BindingContext is AlertViewModel a ? $" ({a.Message})" : ""))));
             throw new TimeoutException($"{what} not seen; on screen: {shown}");
         }
 
@@ -116,6 +117,16 @@ namespace BELBEVIO.Tests
         /// </summary>
         public Task<T> Shows<T>(int seconds = 15) where T : class
             => Until(() => Screen.ShownPages().LastOrDefault()?.BindingContext as T, typeof(T).Name, seconds);
+
+        /// <summary>
+        /// The timeline once it has loaded, so that no call of it is left running.
+        /// </summary>
+        public async Task<TimelineViewModel> Timeline()
+        {
+            var timeline = await Shows<TimelineViewModel>();
+            await Until(() => timeline.PageStatus == PageStatus.Done, "timeline loaded");
+            return timeline;
+        }
 
         /// <summary>
         /// The open alert or confirm; answering it closes it.

@@ -11,6 +11,8 @@ namespace BELBEVIO.Host.Platform
     {
         readonly BlockingCollection<(SendOrPostCallback Callback, object State)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
 
+        long lastWork = Environment.TickCount64;
+
         public MainLoop()
         {
             Thread = new Thread(Run) { IsBackground = true, Name = "main" };
@@ -23,6 +25,11 @@ namespace BELBEVIO.Host.Platform
         /// Runs on the loop after each piece of work.
         /// </summary>
         public event Action AfterWork;
+
+        /// <summary>
+        /// When the last piece of work ended (Environment.TickCount64).
+        /// </summary>
+        public long LastWork => Interlocked.Read(ref lastWork);
 
         public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
 
@@ -82,6 +89,7 @@ namespace BELBEVIO.Host.Platform
                 {
                     Console.Error.WriteLine($"[crash] {e}");
                 }
+                Interlocked.Exchange(ref lastWork, Environment.TickCount64);
             }
         }
     }
