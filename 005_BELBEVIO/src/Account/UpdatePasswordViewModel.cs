@@ -31,7 +31,7 @@ namespace BELBEVIO.Account
                 .Select(x => !RegexUtilities.IsValidPassword(x))
                 .ToProperty(this, x => x.PasswordInvalid);
 
-            // Tracks network status so the submit condition can read it synchronously.
+            // Tracks network status, which the submit condition follows.
             this.networkAvail = core
                 .Network
                 .WhenStatusChanged()
@@ -72,11 +72,12 @@ namespace BELBEVIO.Account
                 x => x.CurrentPassword,
                 x => x.NewPassword,
                 x => x.ConfirmNewPassword,
-                (currentPassword, newPassword, confirmPassword) =>
+                x => x.IsNetworkAvailable,
+                (currentPassword, newPassword, confirmPassword, network) =>
                     !currentPassword.GetValue().IsEmpty() &&
                     !newPassword.GetValue().IsEmpty() &&
                     !confirmPassword.GetValue().IsEmpty() &&
-                    this.IsNetworkAvailable
+                    network.GetValue()
             ));
             // Registering marks the view model busy while the update runs.
             this.RegisterBusyCommand(this.Submit);
