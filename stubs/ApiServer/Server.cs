@@ -170,7 +170,8 @@ namespace ApiServer
                 state.Asked.TryGetValue(args.ResetToken ?? "", out var account)
                     && string.Equals(args.ChallengeResponse?.Trim(), account.Answer, StringComparison.OrdinalIgnoreCase)
                     && state.Asked.TryRemove(args.ResetToken, out _)
-                    ? Reset(account, state.Resets, token => new { Success = true, ResetToken = token })
+                    && state.Resets.TryAdd(args.ResetToken, account)
+                    ? Results.Json(new { Success = true, args.ResetToken })
                     : Results.Json(new { Success = false }));
 
             v1.MapPost("/user/resetpassword/requestemail", (HttpRequest request, ResetBody args) =>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -12,6 +13,7 @@ using BELBEVIO.Device.Impl;
 using BELBEVIO.Dialogs;
 using BELBEVIO.Host.Platform;
 using BELBEVIO.Timeline;
+using Plugin.Fingerprint;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -65,6 +67,10 @@ namespace BELBEVIO.Tests
                     await PopupNavigation.Instance.PopAsync();
             });
             Connectivity.Switch(true);
+            CrossFingerprint.Current.Answer(false);
+            CrossFingerprint.Current.Available = true;
+            // The dismissed warning is remembered for the process; each run is a fresh launch.
+            typeof(TimelineViewModel).GetField("hasDismissedNotificationWarning", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             var device = new ContainerBuilder();
             device.RegisterModule(new DeviceModule());
             await device.Build().Resolve<IProfile>().SignOut();

@@ -17,6 +17,8 @@ namespace BELBEVIO.Tests
         {
             var builder = new ContainerBuilder();
             builder.RegisterModule(new DeviceModule());
+            // A profile of its own: the apps of other tests keep their loggers on the shared one.
+            builder.RegisterInstance<IProfile>(new ProfileImpl());
             builder.RegisterType<AppCenterLogger>().As<ILogger>().SingleInstance();
             var container = builder.Build();
             var profile = container.Resolve<IProfile>();

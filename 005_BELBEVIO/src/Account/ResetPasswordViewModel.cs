@@ -23,6 +23,11 @@ namespace BELBEVIO.Account
         {
             this.core = core;
             this.account = account;
+            // This backs IsNetworkAvailable with the latest network status.
+            this.networkAvail = this.core
+                .Network
+                .WhenStatusChanged()
+                .ToProperty(this, x => x.IsNetworkAvailable);
 
             this.Cancel = navigationService.GoBackCommand();
             this.ResetEmail = this.Reset(async result =>
@@ -38,11 +43,6 @@ namespace BELBEVIO.Account
                 // "Result" key.
                 await navigationService.Navigate("ResetQuestionPage", ("Result", result));
             });
-            // This backs IsNetworkAvailable with the latest network status.
-            this.networkAvail = this.core
-                .Network
-                .WhenStatusChanged()
-                .ToProperty(this, x => x.IsNetworkAvailable);
         }
 
 
@@ -68,10 +68,11 @@ namespace BELBEVIO.Account
             this.WhenAny(
                 x => x.Email,
                 x => x.DateOfBirth,
-                (e, dt) => e.GetValue().IsValidEmail() &&
+                x => x.IsNetworkAvailable,
+                (e, dt, net) => e.GetValue().IsValidEmail() &&
                            dt.GetValue() != null &&
                            dt.GetValue() != DateTime.MinValue &&
-                           this.IsNetworkAvailable
+                           net.GetValue()
             )
         );
 
