@@ -200,6 +200,7 @@ namespace BELBEVIO.Tests
             var documents = complete.CompletedItems[2];
             Assert.Equal(new[] { "Università di Bologna", "Università di Bologna", "Liceo Scientifico \"Galvani\" & Istituto Tecnico" }, documents.ItemDetails.Select(d => d.Title));
             Assert.Equal(("Laurea in Ingegneria Informatica, 2011", "Accepted"), (documents.ItemDetails[0].Details, documents.ItemDetails[0].Status));
+            Assert.Equal(new[] { true, false, true }, documents.ItemDetails.Select(d => d.IsFirstInTitle));
             Assert.Equal("Magíster en Economía, 2015", pending.PendingItems[0].ItemDetails[1].Details);
 
             await Expand(run, documents);

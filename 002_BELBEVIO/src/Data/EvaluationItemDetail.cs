@@ -12,5 +12,6 @@ namespace BELBEVIO.Data
         public string Details { get; set; }
         public string Status { get; set; }
         public int Order { get; set; }
+        public bool IsFirstInTitle { get; set; }
     }
 }

@@ -5,12 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using BELBEVIO.Controls;
 using BELBEVIO.Host.Platform;
+using BELBEVIO.Infrastructure;
 using CarouselView.FormsPlugin.Abstractions;
 using Plugin.Fingerprint;
 using Rg.Plugins.Popup.Services;
@@ -21,7 +21,7 @@ namespace BELBEVIO.Host
 {
     public class Phone
     {
-        public const string Commands = "show | tap TEXT | type FIELD TEXT | date FIELD yyyy-MM-dd | toggle TEXT [on|off] | back | menu | finger yes|no | allow yes|no | network on|off | wait SECONDS | quit";
+        public const string Commands = "show | tap TEXT | type FIELD TEXT | date FIELD yyyy-MM-dd | toggle TEXT | back | menu | finger yes|no | allow yes|no | network on|off | wait SECONDS | quit";
 
         readonly MainLoop loop;
 
@@ -33,23 +33,18 @@ namespace BELBEVIO.Host
             this.notifications = notifications;
         }
 
-        /// <summary>
-        /// One line of the screen: its kind, text, the names it is found by and what a tap does.
-        /// </summary>
+        // One line of the screen: its kind and text, the names it is found by, what a tap does.
         class Item
         {
             public int Depth;
-            public string Kind;
-            public string Text;
+            public string Kind, Text;
             public List<string> Keys = new List<string>();
             public Element Element;
             public Action Tap;
             public bool Disabled;
         }
 
-        /// <summary>
-        /// Waits until the main loop has run no work for 400 ms (at most 5 s).
-        /// </summary>
+        // Until the loop has run no work for 1.2 s (at most 10 s): longer pauses need "wait".
         public void Settle()
         {
             var start = Environment.TickCount64;
@@ -57,10 +52,10 @@ namespace BELBEVIO.Host
             {
                 Thread.Sleep(50);
             }
-            while (Environment.TickCount64 - loop.LastWork < 400 && Environment.TickCount64 - start < 5000);
+            while (Environment.TickCount64 - loop.LastWork < 1200 && Environment.TickCount64 - start < 10000);
         }
 
-        public string Show() => loop.InvokeAsync(() =>
+        public string Show() => Run(() =>
         {
             var text = new StringBuilder();
             foreach (var (title, items) in Layers())
@@ -70,57 +65,29 @@ namespace BELBEVIO.Host
                     text.AppendLine($"{new string(' ', 2 * item.Depth + 2)}{item.Kind,-7} {item.Text?.Replace("\n", " / ")}{(item.Disabled ? " [disabled]" : "")}");
             }
             return text.ToString();
-        }).GetAwaiter().GetResult();
+        });
 
-        /// <summary>
-        /// Runs one command, lets the loop settle and gives what it said followed by the screen.
-        /// </summary>
+        // Runs one command, lets the loop settle and gives what it said followed by the screen.
         public string Execute(string line)
         {
             var parts = line.Trim().Split(' ', 2);
             var arg = parts.Length > 1 ? parts[1].Trim() : string.Empty;
-            var yes = arg == "yes" || arg == "on";
+            var (command, yes) = (parts[0], arg == "yes" || arg == "on");
             string said = null;
-            switch (parts[0].ToLowerInvariant())
-            {
-                case "":
-                case "show":
-                    break;
-                case "wait":
-                    Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture)));
-                    break;
-                case "finger":
-                    said = Run(() => CrossFingerprint.Current.Answer(yes) ? null : "no fingerprint prompt is open");
-                    break;
-                case "allow":
-                    Run(() => notifications.Answer(yes));
-                    break;
-                case "network":
-                    Run(() => Connectivity.Switch(yes));
-                    break;
-                case "menu":
-                    said = Run(() =>
-                    {
-                        var menu = Chain().OfType<MasterDetailPage>().LastOrDefault();
-                        if (menu == null)
-                            return "no menu on this screen";
-                        menu.IsPresented = true;
-                        return null;
-                    });
-                    break;
-                case "back":
-                    said = Run(Back);
-                    break;
-                case "tap":
-                case "type":
-                case "date":
-                case "toggle":
-                    said = Run(() => Act(parts[0].ToLowerInvariant(), arg));
-                    break;
-                default:
-                    said = "commands: " + Commands;
-                    break;
-            }
+            if (command == "wait")
+                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture)));
+            else if (command == "finger")
+                said = Run(() => CrossFingerprint.Current.Answer(yes) ? null : "no fingerprint prompt is open");
+            else if (command == "allow")
+                Run(() => notifications.Answer(yes));
+            else if (command == "network")
+                Run(() => Connectivity.Switch(yes));
+            else if (command == "menu" || command == "back")
+                said = Run(command == "menu" ? (Func<string>)Menu : Back);
+            else if (command == "tap" || command == "type" || command == "date" || command == "toggle")
+                said = Run(() => Act(command, arg));
+            else if (command != "show" && command != "")
+                said = "commands: " + Commands;
             Settle();
             return (said == null ? string.Empty : $"({said})\n") + Show();
         }
@@ -129,35 +96,29 @@ namespace BELBEVIO.Host
 
         void Run(Action action) => loop.InvokeAsync(action).GetAwaiter().GetResult();
 
-        /// <summary>
-        /// The modal page on top or the main page, through navigation pages to their current page
-        /// and master-detail pages to their master (while presented) or detail.
-        /// </summary>
+        // The top modal page or the main page, through navigation pages to their current page and
+        // master-detail pages to their master (while presented) or detail.
         static List<Page> Chain()
         {
             var modals = Application.Current?.MainPage?.Navigation.ModalStack;
-            var page = modals?.Count > 0 ? modals[modals.Count - 1] : Application.Current?.MainPage;
             var chain = new List<Page>();
-            for (; page != null; page = (page as NavigationPage)?.CurrentPage ?? (page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : null))
+            for (var page = modals?.Count > 0 ? modals.Last() : Application.Current?.MainPage; page != null;
+                page = (page as NavigationPage)?.CurrentPage ?? (page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : null))
                 chain.Add(page);
             return chain;
         }
 
-        /// <summary>
-        /// What is on screen, the bottom layer first: the page, each popup, then an open action
-        /// sheet or device prompt.
-        /// </summary>
+        // What is on screen, the bottom layer first: page, popups, action sheet or device prompt.
         List<(string Title, List<Item> Items)> Layers()
         {
             var layers = new List<(string, List<Item>)>();
             var chain = Chain();
-            var page = chain.LastOrDefault();
-            if (page != null)
+            if (chain.LastOrDefault() is Page page)
             {
+                var name = page.Parent is MasterDetailPage owner && owner.Master == page ? owner.GetType().Name + " menu" : page.GetType().Name;
                 var title = NavigationPage.GetTitleView(page) is Label titleView ? titleView.Text : page.Title;
                 var back = page.Parent is NavigationPage stack && stack.Navigation.NavigationStack.Count > 1 ? " [< back]" : "";
-                var menu = chain.Any(p => p is MasterDetailPage) ? " [menu]" : "";
-                layers.Add(($"{page.GetType().Name} \"{title}\"{back}{menu}", Walk(page)));
+                layers.Add(($"{name}{(string.IsNullOrEmpty(title) ? "" : $" \"{title}\"")}{back}{(chain.Any(p => p is MasterDetailPage) ? " [menu]" : "")}", Walk(page)));
             }
             foreach (var popup in PopupNavigation.Instance.PopupStack)
                 layers.Add(($"popup {popup.GetType().Name}", Walk(popup)));
@@ -167,9 +128,8 @@ namespace BELBEVIO.Host
                 var buttons = (sheet.Buttons ?? new string[0]).Append(sheet.Destruction).Append(sheet.Cancel).Where(b => b != null);
                 layers.Add(($"action sheet \"{sheet.Title}\"", buttons.Select(b => new Item { Kind = "button", Text = b, Keys = { b }, Tap = () => Screen.AnswerActionSheet(b) }).ToList()));
             }
-            var prompt = CrossFingerprint.Current.Prompt;
-            if (prompt != null)
-                layers.Add(($"fingerprint prompt \"{prompt.Reason}\" (finger yes|no)", new List<Item>()));
+            if (CrossFingerprint.Current.Prompt != null)
+                layers.Add(($"fingerprint prompt \"{CrossFingerprint.Current.Prompt.Reason}\" (finger yes|no)", new List<Item>()));
             if (notifications.IsAsking)
                 layers.Add(("notification permission prompt \"Allow BELBEVIO to send you notifications?\" (allow yes|no)", new List<Item>()));
             return layers;
@@ -178,29 +138,28 @@ namespace BELBEVIO.Host
         static List<Item> Walk(Element element)
         {
             var items = new List<Item>();
-            Walk(element, 0, items);
+            Content(element, 0, items);
             return items;
         }
 
+        // The lines of an element not hidden, transparent or scaled to nothing.
         static void Walk(Element element, int depth, List<Item> items, bool row = false)
         {
             if (element is VisualElement visual && (!visual.IsVisible || visual.Opacity <= 0 || visual.Scale <= 0))
                 return;
             var tap = (element as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-            if (tap != null || row)
+            if (tap == null && !row)
             {
-                var inner = new List<Item>();
-                Content(element, depth + 1, inner);
-                Group(element, tap != null ? "tap" : "row", tap == null ? null : () => tap.SendTapped((View)element), depth, inner, items);
+                Content(element, depth, items);
                 return;
             }
-            Content(element, depth, items);
+            var inner = new List<Item>();
+            Content(element, depth + 1, inner);
+            Group(element, tap != null ? "tap" : "row", tap == null ? null : () => tap.SendTapped((View)element), depth, inner, items);
         }
 
-        /// <summary>
-        /// A row or tappable area: one line when it holds only texts and images, else its own line
-        /// with its content below.
-        /// </summary>
+        // A row or tappable area: one line when it holds only texts and images, else its own line
+        // with its content below; a row of one element is that element.
         static void Group(Element element, string kind, Action tapped, int depth, List<Item> inner, List<Item> items)
         {
             if (inner.Count == 0)
@@ -212,61 +171,56 @@ namespace BELBEVIO.Host
                 return;
             }
             var item = new Item { Depth = depth, Kind = kind, Element = element, Tap = tapped, Keys = { element.AutomationId, AutomationProperties.GetName(element) } };
+            items.Add(item);
             if (inner.All(i => i.Kind == "label" || i.Kind == "image"))
             {
                 item.Text = string.Join(" | ", inner.Select(i => i.Text));
                 item.Keys.AddRange(inner.SelectMany(i => i.Keys).Append(item.Text));
-                items.Add(item);
                 return;
             }
             item.Kind += ":";
-            item.Text = AutomationProperties.GetName(element) ?? string.Empty;
-            items.Add(item);
+            item.Text = AutomationProperties.GetName(element);
             items.AddRange(inner);
         }
 
         static void Content(Element element, int depth, List<Item> items)
         {
+            // An entry or date is also found by the label before it.
             var label = items.LastOrDefault(i => i.Kind == "label")?.Text;
-            var names = new List<string> { element.AutomationId, AutomationProperties.GetName(element) };
+            var name = AutomationProperties.GetName(element) ?? element.AutomationId;
             void Add(string kind, string text, Action tapped = null, bool disabled = false, params string[] keys)
-                => items.Add(new Item { Depth = depth, Kind = kind, Text = text, Element = element, Tap = tapped, Disabled = disabled, Keys = names.Concat(keys).Append(text).ToList() });
+                => items.Add(new Item { Depth = depth, Kind = kind, Text = text, Element = element, Tap = tapped, Disabled = disabled, Keys = keys.Append(element.AutomationId).Append(name).Append(text).ToList() });
+            string Value(string text, string placeholder, bool password = false)
+                => string.IsNullOrEmpty(text) ? $"({placeholder})" : password ? new string('*', text.Length) : text;
 
             switch (element)
             {
                 case Label l:
-                    var text = l.FormattedText?.ToString() ?? l.Text;
-                    if (!string.IsNullOrWhiteSpace(text))
-                        Add("label", text);
+                    if (!string.IsNullOrWhiteSpace(l.FormattedText?.ToString() ?? l.Text))
+                        Add("label", l.FormattedText?.ToString() ?? l.Text);
                     break;
                 case Entry e:
-                    Add("entry", $"{Name(element) ?? e.Placeholder}: {(string.IsNullOrEmpty(e.Text) ? $"({e.Placeholder})" : e.IsPassword ? new string('*', e.Text.Length) : e.Text)}", null, !e.IsEnabled, e.Placeholder, label);
+                    Add("entry", $"{name ?? e.Placeholder}: {Value(e.Text, e.Placeholder, e.IsPassword)}", null, !e.IsEnabled, e.Placeholder, label);
                     break;
                 case BelbevioDatePicker b:
-                    Add("date", $"{Name(element) ?? b.Placeholder}: {(b.SelectedDate == null ? $"({b.Placeholder})" : b.Date.ToString(b.Format))}", null, false, b.Placeholder, label);
-                    break;
-                case DatePicker d:
-                    Add("date", $"{Name(element) ?? label}: {d.Date.ToString(d.Format)}", null, false, label);
+                    Add("date", $"{name ?? b.Placeholder}: {Value(b.SelectedDate?.ToString(b.Format), b.Placeholder)}", null, !b.IsEnabled, b.Placeholder, label);
                     break;
                 case Button b:
-                    Add("button", b.Text, () => b.SendClicked(), !b.IsEnabled || b.Command?.CanExecute(b.CommandParameter) == false);
+                    Add("button", b.Text, b.SendClicked, Off(b, b.Command, b.CommandParameter));
                     break;
                 case ImageButton b:
-                    Add("imgbtn", $"<{Source(b.Source)}> {Name(element)}", () => b.SendClicked(), !b.IsEnabled || b.Command?.CanExecute(b.CommandParameter) == false, Source(b.Source));
+                    Add("imgbtn", $"<{Source(b.Source)}> {name}", b.SendClicked, Off(b, b.Command, b.CommandParameter), Source(b.Source));
                     break;
                 case Image i:
                     Add("image", $"<{Source(i.Source)}>", null, false, Source(i.Source));
-                    break;
-                case Switch s:
-                    Add("switch", $"{Name(element) ?? label}: {(s.IsToggled ? "on" : "off")}", null, false, label);
                     break;
                 case ActivityIndicator a:
                     if (a.IsRunning)
                         Add("busy", "(spinner)");
                     break;
                 case WebView w:
-                    var source = w.Source is UrlWebViewSource url ? url.Url : Regex.Replace((w.Source as HtmlWebViewSource)?.Html ?? string.Empty, "<(style|script).*?</\\1>|<[^>]*>|\\s+", " ", RegexOptions.Singleline).Trim();
-                    Add("web", source.Length > 240 ? source.Substring(0, 240) + "…" : source);
+                    var shown = w.Source is UrlWebViewSource url ? url.Url : Regex.Replace((w.Source as HtmlWebViewSource)?.Html ?? "", "<(style|script).*?</\\1>|<[^>]*>|\\s+", " ", RegexOptions.Singleline).Trim();
+                    Add("web", shown.Length > 240 ? shown.Substring(0, 240) + "…" : shown);
                     break;
                 case CarouselViewControl c:
                     Add("slide", $"{c.Position + 1} of {c.ItemsSource?.Cast<object>().Count()}");
@@ -274,22 +228,12 @@ namespace BELBEVIO.Host
                         Walk(c.Content, depth + 1, items);
                     break;
                 case ListView list:
-                    var cells = list.TemplatedItems.ToList();
-                    for (var index = 0; index < cells.Count; index++)
+                    foreach (var (cell, at) in list.TemplatedItems.Select((cell, at) => (cell, at)).ToList())
                     {
+                        // A tap on a row runs the tappable area in it, else selects the row.
                         var inner = new List<Item>();
-                        var (cell, at) = (cells[index], index);
                         Walk(cell, depth + 1, inner);
-                        if (inner.Count == 1 && inner[0].Tap != null)
-                        {
-                            inner[0].Kind = "row";
-                            inner[0].Depth = depth;
-                            items.Add(inner[0]);
-                        }
-                        else
-                        {
-                            Group(cell, "row", () => list.NotifyRowTapped(at, cell), depth, inner, items);
-                        }
+                        Group(cell, "row", inner.Any(i => i.Tap != null) ? null : () => list.NotifyRowTapped(at, cell), depth, inner, items);
                     }
                     break;
                 case TableView table:
@@ -297,10 +241,10 @@ namespace BELBEVIO.Host
                         Walk(cell, depth, items);
                     break;
                 case TextCell t:
-                    Add("cell", t.Text, () => typeof(Cell).GetMethod("OnTapped", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(t, null), !t.IsEnabled);
+                    Add("cell", t.Text, () => t.Command?.Execute(t.CommandParameter), !t.IsEnabled);
                     break;
                 case EntryCell e:
-                    Add("entry", $"{e.Label}: {(string.IsNullOrEmpty(e.Text) ? $"({e.Placeholder})" : e.Text)}", null, !e.IsEnabled, e.Label, e.Placeholder);
+                    Add("entry", $"{e.Label}: {Value(e.Text, e.Placeholder)}", null, !e.IsEnabled, e.Label, e.Placeholder);
                     break;
                 case SwitchCell s:
                     Add("switch", $"{s.Text}: {(s.On ? "on" : "off")}", null, !s.IsEnabled, s.Text);
@@ -314,34 +258,32 @@ namespace BELBEVIO.Host
                     var children = element.LogicalChildren.AsEnumerable();
                     if (element is Grid)
                         children = children.OrderBy(c => Grid.GetRow(c)).ThenBy(c => Grid.GetColumn(c));
-                    var rows = element is Infrastructure.RepeaterView || BindableLayout.GetItemsSource(element) != null;
+                    var rows = element is RepeaterView || BindableLayout.GetItemsSource(element) != null;
                     foreach (var child in children.ToList())
                         Walk(child, depth, items, rows);
                     break;
             }
         }
 
-        static string Name(Element element) => AutomationProperties.GetName(element) ?? element.AutomationId;
+        static string Source(ImageSource source) => (source as FileImageSource)?.File ?? source?.ToString();
 
-        static string Source(ImageSource source) => (source as FileImageSource)?.File ?? (source as UriImageSource)?.Uri.ToString() ?? source?.ToString();
+        static bool Off(VisualElement view, System.Windows.Input.ICommand command, object parameter) => !view.IsEnabled || command?.CanExecute(parameter) == false;
 
-        /// <summary>
-        /// tap, type, date or toggle on the top layer, found by text, AutomationId, automation
-        /// name, placeholder, image or the label before it; "TEXT#2" takes the second match.
-        /// </summary>
+        // tap, type, date or toggle on the top layer, found by text, AutomationId, automation name,
+        // placeholder, image or the label before it ("TEXT#2": the second match).
         string Act(string command, string arg)
         {
             if (CrossFingerprint.Current.Prompt != null || notifications.IsAsking)
-                return "a device prompt is open: answer it with finger yes|no or allow yes|no";
-            var items = Layers().Where(l => l.Items.Count > 0).LastOrDefault().Items ?? new List<Item>();
-            var words = arg.Split(' ');
+                return "answer the prompt first";
+            var items = Layers().LastOrDefault(l => l.Items.Count > 0).Items ?? new List<Item>();
             Func<Item, bool> kind = command == "tap" ? i => i.Tap != null
                 : command == "type" ? i => i.Element is Entry || i.Element is EntryCell
                 : command == "date" ? i => i.Element is DatePicker
-                : (Func<Item, bool>)(i => i.Element is Switch || i.Element is SwitchCell);
-            var (item, value) = command == "tap" ? (Find(items, kind, arg), null)
+                : (Func<Item, bool>)(i => i.Element is SwitchCell);
+            var words = arg.Split(' ');
+            var (item, value) = command == "type" ? Field(items, kind, words)
                 : command == "date" ? (Find(items, kind, string.Join(" ", words.SkipLast(1))), words.Last())
-                : Split(items, kind, words, command == "toggle");
+                : (Find(items, kind, arg), null);
             if (item == null)
                 return $"nothing to {command} for \"{arg}\"";
             if (item.Disabled)
@@ -351,20 +293,14 @@ namespace BELBEVIO.Host
                 case BelbevioDatePicker b:
                     b.SelectedDate = b.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                     break;
-                case DatePicker d:
-                    d.Date = DateTime.ParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                    break;
                 case Entry e:
                     e.Text = value;
                     break;
                 case EntryCell e:
                     e.Text = value;
                     break;
-                case Switch s:
-                    s.IsToggled = value == null ? !s.IsToggled : value == "on";
-                    break;
                 case SwitchCell s:
-                    s.On = value == null ? !s.On : value == "on";
+                    s.On = !s.On;
                     break;
                 default:
                     item.Tap();
@@ -373,48 +309,47 @@ namespace BELBEVIO.Host
             return null;
         }
 
-        /// <summary>
-        /// The field named by the longest leading words, and the rest as its value (for toggle
-        /// only a last word of on or off).
-        /// </summary>
-        static (Item, string) Split(List<Item> items, Func<Item, bool> kind, string[] words, bool toggle)
+        // The field named by the most leading words (whole names first), the rest as its value.
+        static (Item, string) Field(List<Item> items, Func<Item, bool> kind, string[] words)
         {
-            for (var exact = 1; exact >= 0; exact--)
+            foreach (var whole in new[] { true, false })
             {
                 for (var n = words.Length; n > 0; n--)
                 {
-                    var value = string.Join(" ", words.Skip(n));
-                    if (toggle && value != string.Empty && value != "on" && value != "off")
-                        continue;
-                    var item = Find(items, kind, string.Join(" ", words.Take(n)), exact == 1);
-                    if (item != null)
-                        return (item, toggle && value == string.Empty ? null : value);
+                    if (Find(items, kind, string.Join(" ", words.Take(n)), whole) is Item item)
+                        return (item, string.Join(" ", words.Skip(n)));
                 }
             }
             return (null, null);
         }
 
-        static Item Find(List<Item> items, Func<Item, bool> kind, string key, bool? exact = null)
+        static Item Find(List<Item> items, Func<Item, bool> kind, string key, bool? whole = null)
         {
             var match = Regex.Match(key, "^(.+)#(\\d+)$");
             var nth = match.Success ? int.Parse(match.Groups[2].Value) : 1;
             key = match.Success ? match.Groups[1].Value : key;
-            foreach (var whole in exact == null ? new[] { true, false } : new[] { exact.Value })
+            foreach (var exact in whole == null ? new[] { true, false } : new[] { whole.Value })
             {
-                var found = items.Where(kind).Where(i => i.Keys.Any(k => k != null && (whole ? string.Equals(k.Trim(), key, StringComparison.OrdinalIgnoreCase) : k.Contains(key, StringComparison.OrdinalIgnoreCase)))).ToList();
+                var found = items.Where(kind).Where(i => i.Keys.Any(k => k != null && (exact ? k.Trim().Equals(key, StringComparison.OrdinalIgnoreCase) : k.Contains(key, StringComparison.OrdinalIgnoreCase)))).ToList();
                 if (found.Count >= nth)
                     return found[nth - 1];
             }
             return null;
         }
 
-        /// <summary>
-        /// The hardware back button: dismisses an action sheet, fingerprint prompt, popup or open
-        /// menu, else goes back from the modal page or the page stack.
-        /// </summary>
+        string Menu()
+        {
+            if (!(Chain().LastOrDefault(p => p is MasterDetailPage) is MasterDetailPage menu))
+                return "no menu on this screen";
+            menu.IsPresented = true;
+            return null;
+        }
+
+        // The hardware back button: closes an action sheet, fingerprint prompt, popup or the menu,
+        // else goes back from the modal page or the page stack.
         string Back()
         {
-            var menu = Chain().OfType<MasterDetailPage>().LastOrDefault();
+            var navigation = Application.Current.MainPage.Navigation;
             if (Screen.ActionSheet != null)
                 Screen.AnswerActionSheet(null);
             else if (CrossFingerprint.Current.Prompt != null)
@@ -423,12 +358,12 @@ namespace BELBEVIO.Host
                 return "the permission prompt waits for allow yes|no";
             else if (PopupNavigation.Instance.PopupStack.Count > 0)
                 _ = PopupNavigation.Instance.PopAsync();
-            else if (menu?.IsPresented == true)
+            else if (Chain().LastOrDefault(p => p is MasterDetailPage) is MasterDetailPage menu && menu.IsPresented)
                 menu.IsPresented = false;
-            else if (Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is Page modal)
+            else if (navigation.ModalStack.Count > 0)
             {
-                if (!modal.SendBackButtonPressed())
-                    _ = Application.Current.MainPage.Navigation.PopModalAsync();
+                if (!navigation.ModalStack.Last().SendBackButtonPressed())
+                    _ = navigation.PopModalAsync();
             }
             else if (!Application.Current.MainPage.SendBackButtonPressed())
                 return "at the root: the phone would leave the app";

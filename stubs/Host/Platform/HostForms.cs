@@ -1,6 +1,7 @@
 // Stand-in for the phone's Xamarin.Forms platform (Forms.Init and the renderer): platform
 // services on the main loop, the animation ticker, system resources, Appearing and
-// Disappearing as the page on screen changes, and the open action sheet.
+// Disappearing as the page on screen changes, web views that load their source, and the open
+// action sheet.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Reactive.Concurrency;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -245,7 +247,38 @@ namespace BELBEVIO.Host.Platform
             {
                 page.IsPlatformEnabled = true;
                 page.SendAppearing();
+                WatchWebViews(page);
             }
+        }
+
+        static readonly ConditionalWeakTable<WebView, object> watched = new ConditionalWeakTable<WebView, object>();
+
+        /// <summary>
+        /// A web view on screen loads each source it is given: Navigating, then Navigated.
+        /// </summary>
+        static void WatchWebViews(Element element)
+        {
+            if (element is WebView web && !watched.TryGetValue(web, out _))
+            {
+                watched.Add(web, null);
+                web.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == WebView.SourceProperty.PropertyName)
+                        Load(web);
+                };
+                Load(web);
+            }
+            foreach (var child in element.LogicalChildren)
+                WatchWebViews(child);
+        }
+
+        static void Load(WebView web)
+        {
+            if (web.Source == null)
+                return;
+            var url = (web.Source as UrlWebViewSource)?.Url;
+            web.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url));
+            web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, WebNavigationResult.Success));
         }
     }
 }

@@ -43,13 +43,16 @@ namespace BELBEVIO.Host.Platform
 
     /// <summary>
     /// The permission stays NotDetermined until answered (Answer, the host's "allow yes|no");
-    /// asking while not answered shows the phone's prompt and waits for the answer.
+    /// asking while not answered shows the phone's prompt and waits for the answer. The phone
+    /// keeps the answer across restarts (a file in the app data folder).
     /// </summary>
     public class HostNotifications : INotifications
     {
         TaskCompletionSource<bool> prompt;
 
-        public NotificationState State { get; private set; } = NotificationState.NotDetermined;
+        static string StateFile => Path.Combine(FileSystem.AppDataDirectory, "notification-permission");
+
+        public NotificationState State => File.Exists(StateFile) ? Enum.Parse<NotificationState>(File.ReadAllText(StateFile)) : NotificationState.NotDetermined;
 
         /// <summary>
         /// True while the phone's permission prompt is on screen.
@@ -58,7 +61,7 @@ namespace BELBEVIO.Host.Platform
 
         public void Answer(bool allow)
         {
-            State = allow ? NotificationState.Granted : NotificationState.Denied;
+            File.WriteAllText(StateFile, (allow ? NotificationState.Granted : NotificationState.Denied).ToString());
             Console.WriteLine($"[phone] notifications {(allow ? "allowed" : "not allowed")}");
             var asked = prompt;
             prompt = null;

@@ -103,6 +103,9 @@ namespace BELBEVIO.Data.Impl
                 }))
                 .OrderBy(x => x.Order)
                 .ToArray();
+            // The row template shows the institution once, above its first row.
+            for (var i = 0; i < details.Length; i++)
+                details[i].IsFirstInTitle = i == 0 || details[i - 1].Title != details[i].Title;
             return details.Length == 0 ? null : details;
         }
     }
