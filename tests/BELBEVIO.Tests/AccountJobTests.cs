@@ -53,7 +53,7 @@ namespace BELBEVIO.Tests
             await run.Until(() => sensor.Prompt, "fingerprint prompt");
             Assert.Equal(await run.Localized("BiometricRequestReason"), sensor.Prompt.Reason);
             sensor.Answer(true);
-            await Timeline(run);
+            await run.Timeline();
 
             run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword, biometrics: true, platform: "Android");
             var login = await run.Shows<LoginViewModel>();
@@ -157,7 +157,7 @@ namespace BELBEVIO.Tests
 
                 await SignIn(run, Amelia, "Fresh2025x");
                 await run.Answer(false);
-                await Timeline(run);
+                await run.Timeline();
             }
             finally
             {
@@ -175,13 +175,13 @@ namespace BELBEVIO.Tests
             await run.Execute(prompt.Request);
             await run.Until(() => run.Platform.Notifications.IsAsking, "phone's permission prompt");
             run.Platform.Notifications.Answer(true);
-            await Timeline(run);
+            await run.Timeline();
 
             run = await AppRun.Start(server.BaseUrl);
             CrossFingerprint.Current.Available = false;
             await SignIn(run, Amelia, AmeliaPassword);
             await run.Execute((await run.Shows<NotificationViewModel>()).Later);
-            await Timeline(run);
+            await run.Timeline();
             Assert.Equal(NotificationState.NotDetermined, run.Platform.Notifications.State);
         }
 
@@ -189,7 +189,7 @@ namespace BELBEVIO.Tests
         public async Task TimelineShowsEvaluationsWarningAndEndsExpiredSession()
         {
             var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            var timeline = await Timeline(run);
+            var timeline = await run.Timeline();
             Assert.Equal(await run.Localized("Welcome") + "Amelia Hart", timeline.WelcomeMessage);
             Assert.Equal(new[] { "BV-2025-221907", "BV-2024-104518" }, timeline.List.Select(e => e.ReferenceNumber));
             var (pending, complete) = (timeline.List[0], timeline.List[1]);
@@ -217,7 +217,7 @@ namespace BELBEVIO.Tests
             await run.Until(() => !timeline.ShowNotificationWarning, "warning hidden once enabled");
 
             run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            timeline = await Timeline(run);
+            timeline = await run.Timeline();
             await run.Until(() => timeline.ShowNotificationWarning, "notification warning");
             await run.Execute(timeline.Dismiss);
             Assert.Equal(NotificationWarningStatus.Dismiss, timeline.NotificationWarningStatus);
@@ -235,7 +235,7 @@ namespace BELBEVIO.Tests
         public async Task PendingEvaluationOpensTheWebTimelineWithItsToken()
         {
             var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            var timeline = await Timeline(run);
+            var timeline = await run.Timeline();
             await run.Execute(timeline.List[0].PendingAction);
             var web = await run.Shows<WebViewModel>();
             var uri = await run.Until(() => web.Uri, "web timeline address");
@@ -249,7 +249,7 @@ namespace BELBEVIO.Tests
         public async Task CompletedEvaluationShowsTheReportThenAsksForRating()
         {
             var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            var timeline = await Timeline(run);
+            var timeline = await run.Timeline();
             await run.Execute(timeline.List[1].CompletedAction);
             var report = await run.Shows<ReportViewerViewModel>();
             await run.Until(() => report.PageState == ReportPageState.Done, "report shown");
@@ -300,7 +300,7 @@ namespace BELBEVIO.Tests
         public async Task ExpiredSessionAlertsOnTheWebTimelineAndLeavesTheReportUnloaded()
         {
             var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            var timeline = await Timeline(run);
+            var timeline = await run.Timeline();
             server.Restart();
             await run.Execute(timeline.List[0].PendingAction);
             Assert.Equal(await run.Localized("GenericError"), await run.Answer(true));
@@ -311,13 +311,6 @@ namespace BELBEVIO.Tests
             await Task.Delay(1500);
             Assert.True(await run.Run(() => report.PageState == ReportPageState.Loading && report.Html == null));
             Assert.Same(report, await run.Shows<ReportViewerViewModel>());
-        }
-
-        static async Task<TimelineViewModel> Timeline(AppRun run)
-        {
-            var timeline = await run.Shows<TimelineViewModel>();
-            await run.Until(() => timeline.PageStatus == PageStatus.Done, "timeline loaded");
-            return timeline;
         }
 
         /// <summary>

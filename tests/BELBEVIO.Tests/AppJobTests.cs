@@ -376,9 +376,7 @@ namespace BELBEVIO.Tests
         async Task<(AppRun, TimelineViewModel)> SignedIn()
         {
             var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
-            var timeline = await run.Shows<TimelineViewModel>();
-            await run.Until(() => timeline.PageStatus == PageStatus.Done, "timeline loaded");
-            return (run, timeline);
+            return (run, await run.Timeline());
         }
 
         static Task<MainViewModel> Menu(AppRun run)
