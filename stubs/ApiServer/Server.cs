@@ -170,8 +170,7 @@ namespace ApiServer
                 state.Asked.TryGetValue(args.ResetToken ?? "", out var account)
                     && string.Equals(args.ChallengeResponse?.Trim(), account.Answer, StringComparison.OrdinalIgnoreCase)
                     && state.Asked.TryRemove(args.ResetToken, out _)
-                    && state.Resets.TryAdd(args.ResetToken, account)
-                    ? Results.Json(new { Success = true, args.ResetToken })
+                    ? Reset(account, state.Resets, token => new { Success = true, ResetToken = token })
                     : Results.Json(new { Success = false }));
 
             v1.MapPost("/user/resetpassword/requestemail", (HttpRequest request, ResetBody args) =>

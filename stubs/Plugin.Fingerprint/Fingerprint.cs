@@ -8,10 +8,8 @@ namespace Plugin.Fingerprint.Abstractions
 {
     public enum FingerprintAuthenticationResultStatus
     {
-        Unknown,
         Succeeded,
         Failed,
-        Canceled,
         NotAvailable
     }
 
@@ -52,8 +50,6 @@ namespace Plugin.Fingerprint
         // The prompt on screen while a request waits for its answer; null when none.
         public AuthenticationRequestConfiguration Prompt { get; private set; }
 
-        public event Action<AuthenticationRequestConfiguration> Prompted;
-
         public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(Available);
 
         public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig)
@@ -62,11 +58,10 @@ namespace Plugin.Fingerprint
                 return Task.FromResult(new FingerprintAuthenticationResult { Status = FingerprintAuthenticationResultStatus.NotAvailable });
             pending = new TaskCompletionSource<FingerprintAuthenticationResult>(TaskCreationOptions.RunContinuationsAsynchronously);
             Prompt = authRequestConfig;
-            Prompted?.Invoke(authRequestConfig);
             return pending.Task;
         }
 
-        // A finger that the sensor knows (true) or not (false); false with no finger at all cancels.
+        // A finger that the sensor knows (true) or not (false).
         public bool Answer(bool recognized)
         {
             var waiting = pending;

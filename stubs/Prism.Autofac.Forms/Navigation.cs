@@ -64,11 +64,7 @@ namespace Prism.Navigation
 
     public interface INavigationParameters : IEnumerable<KeyValuePair<string, object>>
     {
-        object this[string key] { get; }
-
         void Add(string key, object value);
-
-        bool ContainsKey(string key);
 
         T GetValue<T>(string key);
     }
@@ -79,11 +75,7 @@ namespace Prism.Navigation
 
         internal NavigationMode Mode;
 
-        public object this[string key] => values.TryGetValue(key, out var value) ? value : null;
-
         public void Add(string key, object value) => values.Add(key, value);
-
-        public bool ContainsKey(string key) => values.ContainsKey(key);
 
         /// <summary>
         /// The value under key, or default(T) when there is none.

@@ -55,12 +55,9 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        public static event Action<Uri> Opened;
-
         public static Task OpenAsync(Uri uri)
         {
             Console.WriteLine($"[launcher] {uri}");
-            Opened?.Invoke(uri);
             return Task.CompletedTask;
         }
     }

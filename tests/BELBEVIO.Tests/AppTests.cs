@@ -155,5 +155,19 @@ namespace BELBEVIO.Tests
             Assert.Equal(await run.Localized("GenericError"), await SignIn(Amelia, AmeliaPassword));
             Assert.Contains("TrackError ApiRequestException", File.ReadAllText(AppCenter.LogPath));
         }
+
+        [Fact]
+        public async Task ARefusedAccessTokenIsRefreshedStoredAndTheCallSentAgain()
+        {
+            var run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
+            await run.Timeline();
+            var profile = run.Resolve<IProfile>();
+            var before = (await profile.GetUser()).Properties["AccessToken"];
+            server.State.Access.Clear();
+            Assert.NotEmpty(await run.Resolve<IEvaluationService>().GetNotifications(new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc)));
+            var after = (await profile.GetUser()).Properties["AccessToken"];
+            Assert.NotEqual(before, after);
+            Assert.True(server.State.Access.ContainsKey(after));
+        }
     }
 }

@@ -73,8 +73,8 @@ namespace BELBEVIO.Account
                         PasswordInvalid = !RegexUtilities.IsValidPassword(Password);
                         if (!PasswordInvalid)
                         {
-                            // Result.Token comes from OnNavigatingTo; Submit relies on navigation
-                            // having supplied the "Result" parameter first.
+                            // Result.Token is the one that the right answer gave; Submit relies on
+                            // navigation having supplied the "Result" parameter first.
                             await account.ResetPassword(result.Token, Password);
                             await core.Dialogs.Alert(Localize["PasswordUpdateSuccess"]);
                             // The absolute URI replaces the whole navigation stack, so Back cannot
@@ -105,6 +105,8 @@ namespace BELBEVIO.Account
                     
                     if (response.Success)
                     {
+                        // The reset finishes with the token that the answer gave.
+                        result = new ForgotPasswordResult(result.Response, response.Token, result.ChallengeQuestion);
                         // Clearing Answer also re-runs the can-execute check, which now looks at
                         // Password and Confirm.
                         Answer = "";

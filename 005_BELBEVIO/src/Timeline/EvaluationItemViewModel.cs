@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reactive.Linq;
 using BELBEVIO.Data;
 using ReactiveUI;
@@ -22,7 +21,7 @@ namespace BELBEVIO.Timeline
             Description = item.Description;
             ItemType = item.ItemType;
             Status = item.Status;
-            ItemDetails = item.ItemDetails?.Any() == true ? item.ItemDetails : null;
+            ItemDetails = item.ItemDetails;
 
             // The expand button reads "+" while collapsed and "-" while expanded.
             buttonText = this

@@ -68,8 +68,6 @@ namespace BELBEVIO.Host.Platform
         /// <summary>
         /// Raised by Application.Quit (after "[app] quit" is printed).
         /// </summary>
-        public event Action Quitting;
-
         public string RuntimePlatform { get; set; }
 
         public bool IsInvokeRequired => Thread.CurrentThread != loop.Thread;
@@ -124,7 +122,6 @@ namespace BELBEVIO.Host.Platform
         public void QuitApplication()
         {
             Console.WriteLine("[app] quit");
-            Quitting?.Invoke();
         }
 
         /// <summary>

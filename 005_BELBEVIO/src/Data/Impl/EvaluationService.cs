@@ -95,7 +95,6 @@ namespace BELBEVIO.Data.Impl
             var details = (documents?.Institutions ?? new Institution[0])
                 .SelectMany(institution => (institution.Documents ?? new Document[0]).Select(document => new EvaluationItemDetail
                 {
-                    Id = Guid.NewGuid(),
                     Title = institution.Name,
                     Details = $"{document.CredentialName}, {document.YearAwarded}",
                     Status = document.Status,
