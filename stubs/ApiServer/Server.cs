@@ -115,11 +115,11 @@ namespace ApiServer
                     : Results.Unauthorized();
             }
 
-            IResult Reset(Account account, ConcurrentDictionary<string, Account> tokens, Func<string, object> answer)
+            string KeepToken(Account account, ConcurrentDictionary<string, Account> tokens)
             {
                 var token = NewToken();
                 tokens[token] = account;
-                return Results.Json(answer(token));
+                return token;
             }
 
             v1.MapPost("/auth", (AuthBody args) =>
@@ -163,14 +163,14 @@ namespace ApiServer
 
             v1.MapPost("/user/forgotpassword", (ForgotBody args) =>
                 Find(args.Email) is Account account && account.DateOfBirth.Date == args.DateOfBirth.DateTime.Date
-                    ? Reset(account, state.Asked, token => new { Success = true, ResetToken = token, ChallengeQuestion = account.Question })
+                    ? Results.Json(new { Success = true, ResetToken = KeepToken(account, state.Asked), ChallengeQuestion = account.Question })
                     : Results.Json(new { Success = false }));
 
             v1.MapPost("/user/resetpassword/question", (AnswerBody args) =>
                 state.Asked.TryGetValue(args.ResetToken ?? "", out var account)
                     && string.Equals(args.ChallengeResponse?.Trim(), account.Answer, StringComparison.OrdinalIgnoreCase)
                     && state.Asked.TryRemove(args.ResetToken, out _)
-                    ? Reset(account, state.Resets, token => new { Success = true, ResetToken = token })
+                    ? Results.Json(new { Success = true, ResetToken = KeepToken(account, state.Resets) })
                     : Results.Json(new { Success = false }));
 
             v1.MapPost("/user/resetpassword/requestemail", (HttpRequest request, ResetBody args) =>
@@ -179,8 +179,7 @@ namespace ApiServer
                 {
                     return Results.BadRequest();
                 }
-                var token = NewToken();
-                state.Resets[token] = account;
+                var token = KeepToken(account, state.Resets);
                 lock (state.Mail)
                 {
                     state.Mail.WriteLine($"[mail] To: {account.Email}\n[mail] Subject: Reset your password\n"

@@ -61,8 +61,8 @@ namespace BELBEVIO.Infrastructure
         }
 
         /// <summary>
-        /// When allowed and due, records the time, asks, and on yes shows the store prompt; a no
-        /// means never ask again.
+        /// When allowed and due, records the time and counts the ask, asks, and on yes shows the
+        /// store prompt; a no means never ask again.
         /// </summary>
         public async Task AskForRating()
         {
@@ -71,8 +71,8 @@ namespace BELBEVIO.Infrastructure
 
             var info = this.Load();
             info.LastAsked = DateTime.UtcNow;
+            info.CurrentCount++;
             this.Save(info);
-            this.IncrementCounter();
 
             var rate = await this.dialogs.Confirm(this.localize["RateAppQuestion"], this.localize["RateNow"], this.localize["NoThanks"]);
             if (rate)
