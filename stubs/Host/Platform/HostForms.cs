@@ -66,7 +66,7 @@ namespace BELBEVIO.Host.Platform
         }
 
         /// <summary>
-        /// Raised by Application.Quit (after "[app] quit" is printed).
+        /// What Device.RuntimePlatform gives: "iOS" unless Init is told otherwise.
         /// </summary>
         public string RuntimePlatform { get; set; }
 
