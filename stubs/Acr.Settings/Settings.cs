@@ -45,9 +45,9 @@ namespace Acr.Settings
                 var property = typeof(T).GetProperty(e.PropertyName);
                 if (property == null)
                     return;
-                stored = Load();
-                stored[typeof(T).Name + "." + e.PropertyName] = JsonSerializer.SerializeToElement(property.GetValue(sender), property.PropertyType);
-                File.WriteAllText(FilePath, JsonSerializer.Serialize(stored));
+                var current = Load();
+                current[typeof(T).Name + "." + e.PropertyName] = JsonSerializer.SerializeToElement(property.GetValue(sender), property.PropertyType);
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(current));
             };
             return obj;
         }
