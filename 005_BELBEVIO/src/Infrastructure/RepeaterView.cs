@@ -5,17 +5,17 @@ namespace BELBEVIO.Infrastructure
 {
     /// <summary>
     /// A StackLayout that holds one view made from ItemTemplate for each item of ItemsSource, with
-    /// that item as its binding context.
+    /// that item as its binding context: the bindable layout of Xamarin.Forms does the work.
     /// </summary>
     public class RepeaterView : StackLayout
     {
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(RepeaterView),
-                propertyChanged: (bindable, oldValue, newValue) => ((RepeaterView)bindable).Populate());
+                propertyChanged: (bindable, oldValue, newValue) => BindableLayout.SetItemsSource(bindable, (IEnumerable)newValue));
 
         public static readonly BindableProperty ItemTemplateProperty =
             BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(RepeaterView),
-                propertyChanged: (bindable, oldValue, newValue) => ((RepeaterView)bindable).Populate());
+                propertyChanged: (bindable, oldValue, newValue) => BindableLayout.SetItemTemplate(bindable, (DataTemplate)newValue));
 
         public IEnumerable ItemsSource
         {
@@ -27,24 +27,6 @@ namespace BELBEVIO.Infrastructure
         {
             get => (DataTemplate)GetValue(ItemTemplateProperty);
             set => SetValue(ItemTemplateProperty, value);
-        }
-
-        void Populate()
-        {
-            Children.Clear();
-            if (ItemsSource == null || ItemTemplate == null)
-            {
-                return;
-            }
-
-            foreach (var item in ItemsSource)
-            {
-                if (ItemTemplate.CreateContent() is View view)
-                {
-                    view.BindingContext = item;
-                    Children.Add(view);
-                }
-            }
         }
     }
 }

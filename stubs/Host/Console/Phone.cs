@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using BELBEVIO.Controls;
 using BELBEVIO.Host.Platform;
-using BELBEVIO.Infrastructure;
 using CarouselView.FormsPlugin.Abstractions;
 using Plugin.Fingerprint;
 using Rg.Plugins.Popup.Services;
@@ -253,12 +252,12 @@ namespace BELBEVIO.Host
                     Walk(v.View, depth, items);
                     break;
                 default:
-                    // Grid children in row and column order; the items of a repeater or bindable
-                    // layout as rows.
+                    // Grid children in row and column order; the items of a bindable layout (a
+                    // repeater's too) as rows.
                     var children = element.LogicalChildren.AsEnumerable();
                     if (element is Grid)
                         children = children.OrderBy(c => Grid.GetRow(c)).ThenBy(c => Grid.GetColumn(c));
-                    var rows = element is RepeaterView || BindableLayout.GetItemsSource(element) != null;
+                    var rows = BindableLayout.GetItemsSource(element) != null;
                     foreach (var child in children.ToList())
                         Walk(child, depth, items, rows);
                     break;
