@@ -15,6 +15,7 @@ using BELBEVIO.Intro;
 using BELBEVIO.Root;
 using BELBEVIO.Timeline;
 using Plugin.Fingerprint;
+using Xamanimation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
@@ -218,9 +219,21 @@ namespace BELBEVIO.Tests
             run = await AppRun.Start(server.BaseUrl, email: Amelia, password: AmeliaPassword);
             timeline = await run.Timeline();
             await run.Until(() => timeline.ShowNotificationWarning, "notification warning");
+            // The page appears again after the web timeline and still animates each change once.
+            await run.Execute(timeline.List[0].PendingAction);
+            await run.Shows<WebViewModel>();
+            await run.Run(() => Application.Current.MainPage.SendBackButtonPressed());
+            await run.Shows<TimelineViewModel>();
+            var fadeOut = await run.Run(() =>
+            {
+                var resources = Screen.ShownPages().OfType<TimelinePage>().Single().Resources;
+                var fade = new CountedFade { Target = ((FadeToAnimation)resources["notificationHeaderFadeOutAnimation"]).Target };
+                return (CountedFade)(resources["notificationHeaderFadeOutAnimation"] = fade);
+            });
             await run.Execute(timeline.Dismiss);
             Assert.Equal(NotificationWarningStatus.Dismiss, timeline.NotificationWarningStatus);
             await run.Until(() => !timeline.ShowNotificationWarning, "warning dismissed");
+            Assert.Equal(1, fadeOut.Runs);
 
             server.Restart();
             var menu = await run.Until(() => Screen.ShownPages().Select(p => p.BindingContext).OfType<MainViewModel>().FirstOrDefault(), "menu");
@@ -343,6 +356,17 @@ namespace BELBEVIO.Tests
             var button = Descendants(page).OfType<AccessibleButton>().Single(b => b.BindingContext == item);
             ((IButtonController)button).SendClicked();
         });
+
+        class CountedFade : FadeToAnimation
+        {
+            public int Runs;
+
+            public override Task Begin()
+            {
+                Runs++;
+                return base.Begin();
+            }
+        }
 
         /// <summary>
         /// Whether the network banner of the page on top is shown for this view model.

@@ -227,7 +227,12 @@ namespace BELBEVIO.Account
             await this.DoStartingNav();
         }
 
-        ICommand CreateWeb(string uri) => ReactiveCommand.Create(() => this.device.OpenUri(new Uri(uri)));
+        ICommand CreateWeb(string uri) => ReactiveCommand.Create(() =>
+        {
+            // A blank setting opens nothing, as in MoreLinks.
+            if (!string.IsNullOrWhiteSpace(uri))
+                this.device.OpenUri(new Uri(uri));
+        });
 
         async Task DoStartingNav()
         {

@@ -11,6 +11,8 @@ namespace BELBEVIO.Account
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResetQuestionPage : ContentPage
     {        
+        private IDisposable pageStateSubscription;
+
         public ResetQuestionPage(IPlatformStyling platformStyling)
         {
             InitializeComponent();
@@ -28,7 +30,9 @@ namespace BELBEVIO.Account
         {
             base.OnAppearing();
 
-            (BindingContext as ResetQuestionViewModel).WhenAnyValue(x => x.PageState)
+            // Disposing first stops a repeat OnAppearing from stacking subscriptions.
+            pageStateSubscription?.Dispose();
+            pageStateSubscription = (BindingContext as ResetQuestionViewModel).WhenAnyValue(x => x.PageState)
                 .Subscribe(async state =>
                 {
                     switch (state)

@@ -7,6 +7,8 @@ using Xamarin.Forms;
 
 namespace BELBEVIO.Account {
     public partial class UpdatePasswordPage : ContentPage {
+        private IDisposable busySubscription;
+
         public UpdatePasswordPage(IPlatformStyling platformStyling) {
             InitializeComponent();
             var statusBarHeight = platformStyling.GetStatusBarHeight();
@@ -19,7 +21,9 @@ namespace BELBEVIO.Account {
 
         protected override void OnAppearing() {
             base.OnAppearing();
-            (BindingContext as UpdatePasswordViewModel)
+            // Disposing first stops a repeat OnAppearing from stacking subscriptions.
+            busySubscription?.Dispose();
+            busySubscription = (BindingContext as UpdatePasswordViewModel)
                 .WhenAnyValue(x => x.IsBusy)
                 .Subscribe(async busy => {
                     if (busy) {

@@ -90,7 +90,7 @@ namespace BELBEVIO.Root
 					// Strictly greater than 10: the eleventh tap is the first that navigates.
 					if (this.adminTaps > 10)
 					{
-						await navigationService.Navigate("app://NavigationPage/AdminPage");
+						await navigationService.Navigate("app:///NavigationPage/AdminPage");
 
 					}
 

@@ -12,6 +12,8 @@ namespace BELBEVIO.Timeline
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ReportViewerPage : ContentPage
     {
+        private IDisposable pageStateSubscription;
+
         public ReportViewerPage()
         {
             InitializeComponent();
@@ -25,7 +27,9 @@ namespace BELBEVIO.Timeline
 
         public void SubscribeAnimations()
         {
-            (BindingContext as ReportViewerViewModel)
+            // Disposing first stops a repeat OnAppearing from stacking subscriptions.
+            pageStateSubscription?.Dispose();
+            pageStateSubscription = (BindingContext as ReportViewerViewModel)
                 .WhenAnyValue(x => x.PageState)
                 .Subscribe(async state =>
                 {

@@ -17,6 +17,8 @@ namespace BELBEVIO.Timeline
         public TimelineViewModel vm => BindingContext as TimelineViewModel;
 
         private double statusHeaderHeight;
+        private IDisposable warningSubscription;
+        private IDisposable pageStatusSubscription;
         public TimelinePage()
         {
             InitializeComponent();
@@ -28,7 +30,10 @@ namespace BELBEVIO.Timeline
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            (BindingContext as TimelineViewModel).WhenAnyValue(x => x.ShowNotificationWarning)
+            // Disposing first stops a repeat OnAppearing from stacking subscriptions.
+            warningSubscription?.Dispose();
+            pageStatusSubscription?.Dispose();
+            warningSubscription = (BindingContext as TimelineViewModel).WhenAnyValue(x => x.ShowNotificationWarning)
                                                      .Subscribe(async show =>
                                                      {
                                                          if (show)
@@ -41,7 +46,7 @@ namespace BELBEVIO.Timeline
                                                          }
                                                      });
 
-            (BindingContext as TimelineViewModel).WhenAnyValue(x => x.PageStatus)
+            pageStatusSubscription = (BindingContext as TimelineViewModel).WhenAnyValue(x => x.PageStatus)
                                                      .Subscribe(async status =>
                                                      {
                                                          switch (status)
