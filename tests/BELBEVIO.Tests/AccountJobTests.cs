@@ -228,7 +228,8 @@ namespace BELBEVIO.Tests
             {
                 var resources = Screen.ShownPages().OfType<TimelinePage>().Single().Resources;
                 var fade = new CountedFade { Target = ((FadeToAnimation)resources["notificationHeaderFadeOutAnimation"]).Target };
-                return (CountedFade)(resources["notificationHeaderFadeOutAnimation"] = fade);
+                resources["notificationHeaderFadeOutAnimation"] = fade;
+                return fade;
             });
             await run.Execute(timeline.Dismiss);
             Assert.Equal(NotificationWarningStatus.Dismiss, timeline.NotificationWarningStatus);
