@@ -30,8 +30,10 @@ namespace BELBEVIO.Tests
             Assert.Contains("Log in\n", screen.Replace("\r", ""));
             Assert.Contains(await run.Localized("BiometricsConfirmation"), phone.Execute("tap Log in"));
             Assert.Contains("== NotificationPage", phone.Execute("tap Maybe later"));
-            Assert.Contains("Welcome, Amelia Hart", phone.Execute("tap Maybe later"));
+            phone.Execute("tap Maybe later");
+            // The timeline waits a second before its welcome, long enough for the loop to look idle.
             await run.Timeline();
+            Assert.Contains("Welcome, Amelia Hart", phone.Show());
         }
     }
 }
