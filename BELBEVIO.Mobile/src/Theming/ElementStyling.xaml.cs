@@ -3,6 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace BELBEVIO.Theming
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ElementStyling : ResourceDictionary
     {
         public ElementStyling()

@@ -22,8 +22,8 @@ namespace BELBEVIO.Timeline
         public TimelinePage()
         {
             InitializeComponent();
-            // The document rows that TimelinePage.6 builds; the item template's detail list takes
-            // them as a DynamicResource.
+            // The document rows that TimelinePage.DetailTemplate.cs builds; the item template's
+            // detail list takes them as a DynamicResource.
             Resources["TimelineDetailTemplate"] = CreateTimelineItemTemplate();
         }
 
