@@ -16,7 +16,7 @@ namespace BELBEVIO.Logging.AppCenter
             // Start must run before any TrackError or TrackEvent call. The one string carries a
             // secret per platform, so the same code starts Analytics and Crashes on both iOS and
             // Android.
-            Microsoft.AppCenter.AppCenter.Start("ios=YOUR_IOS_APP_SECRET;android=YOUR_ANDROID_APP_SECRET", typeof(Analytics), typeof(Crashes));
+            Microsoft.AppCenter.AppCenter.Start(Constants.AppCenterToken, typeof(Analytics), typeof(Crashes));
             this.signInSub = profile.WhenUserSignedIn().Subscribe(OnSignIn);
             this.signOutSub = profile.WhenUserSignedOut().Subscribe(_ => OnSignOut());
         }

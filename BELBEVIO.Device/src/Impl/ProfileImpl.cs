@@ -1,5 +1,4 @@
 using System;
-using BELBEVIO.Device.Impl;
 using System.Reactive;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
@@ -14,14 +13,14 @@ namespace BELBEVIO.Device.Impl
         private const string USER_KEY = "User-1";
 
         private readonly Subject<UserInfo> signInSubject;
-        private readonly Subject<(UserInfo user, SignOutReason error)> signOutSubject;
+        private readonly Subject<(UserInfo user, SignOutReason reason)> signOutSubject;
         private UserInfo userInfo;
         private readonly ILocalStorageAccess localStorage;
 
         public ProfileImpl()
         {
             this.signInSubject = new Subject<UserInfo>();
-            this.signOutSubject = new Subject<(UserInfo user, SignOutReason error)>();
+            this.signOutSubject = new Subject<(UserInfo user, SignOutReason reason)>();
             this.localStorage = new LocalStorageImpl();
         }
 
@@ -39,21 +38,21 @@ namespace BELBEVIO.Device.Impl
             return userInfo;
         }
 
-        public async Task SignIn(UserInfo _userInfo)
+        public async Task SignIn(UserInfo userInfo)
         {
             // Sign-in requires no current user, cached or stored, so SignOut must come first.
             if (await GetUser() != null) throw new ArgumentException("User is already authenticated");
 
-            await Store(_userInfo);
-            this.signInSubject.OnNext(_userInfo);
+            await Store(userInfo);
+            this.signInSubject.OnNext(userInfo);
         }
 
-        public async Task Refresh(UserInfo _userInfo)
+        public async Task Refresh(UserInfo userInfo)
         {
             // Refresh only replaces an existing user and raises no sign-in notification.
             if (await GetUser() == null) throw new ArgumentException("Cannot refresh user since user is not authenticated");
 
-            await Store(_userInfo);
+            await Store(userInfo);
         }
 
         public async Task SignOut(SignOutReason reason)
