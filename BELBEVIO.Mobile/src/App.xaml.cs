@@ -55,8 +55,6 @@ namespace BELBEVIO
 
             containerRegistry.RegisterForNavigation<SettingsPage>();
 
-            containerRegistry.RegisterForNavigation<MainPage>();
-
             containerRegistry.RegisterForNavigation<StartupPage>();
 
             containerRegistry.RegisterForNavigation<GdprPage>();

@@ -82,7 +82,7 @@ namespace BELBEVIO.Account
                         OnLoading();
                         break;
                     case LoginPageState.Navigating:
-                        OnNavigatingToLogin();
+                        OnNavigating();
                         break;
                 }
             });
@@ -111,7 +111,7 @@ namespace BELBEVIO.Account
             await loginButtonScaleInAnimation.Begin();
         }
 
-        private async void OnNavigatingToLogin()
+        private async void OnNavigating()
         {
             var emailLabelFadeOutAnimation = Resources["emailLabelFadeOutAnimation"] as Xamanimation.FadeOutAnimation;
             var emailEntryFadeOutAnimation = Resources["emailEntryFadeOutAnimation"] as Xamanimation.FadeOutAnimation;

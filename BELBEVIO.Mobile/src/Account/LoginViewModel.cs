@@ -268,10 +268,9 @@ namespace BELBEVIO.Account
             if (!confirm)
                 return;
 
-            var settings = this.core.AppSettings;
             var result = await this.biometrics.Request();
             // A failed or cancelled request stores false, so biometrics stay off.
-            settings.IsBiometricsEnabled = result;
+            this.core.AppSettings.IsBiometricsEnabled = result;
         }
     }
 }

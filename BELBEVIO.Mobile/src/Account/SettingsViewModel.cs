@@ -6,8 +6,6 @@ using System.Windows.Input;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 
-using BELBEVIO;
-using BELBEVIO.Account;
 using BELBEVIO.Device;
 
 namespace BELBEVIO.Account
@@ -112,10 +110,10 @@ namespace BELBEVIO.Account
         [Reactive]
         public bool IsBiometricsAvailable { get; private set; }
 
-        public System.Windows.Input.ICommand GoToAdmin { get; }
-        public System.Windows.Input.ICommand ToggleBiometrics { get; }
+        public ICommand GoToAdmin { get; }
+        public ICommand ToggleBiometrics { get; }
 
-        public System.Windows.Input.ICommand OpenNotifications { get; }
+        public ICommand OpenNotifications { get; }
 
         void SetBiometricText()
             => this.BiometricsText = core.AppSettings.IsBiometricsEnabled

@@ -37,7 +37,6 @@ namespace BELBEVIO.Account
                 .WhenStatusChanged()
                 .ToProperty(this, x => x.IsNetworkAvailable);
 
-            this.Cancel = navigationService.GoBackCommand();
             this.Submit = ReactiveCommand.CreateFromTask(async () =>
             {
                 // Confirmation is checked first; a mismatch is reported before validity.

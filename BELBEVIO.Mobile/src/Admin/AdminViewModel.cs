@@ -30,12 +30,12 @@ namespace BELBEVIO.Admin
 			INotifications notifications,
 			IBiometrics biometrics,
 			INavigationService navigationService,
-			ApiClientFactory apiClient,
+			ApiClientFactory apiClientFactory,
 			IRate rate)
         {
 			this.rate = rate;
 			this.notifications = notifications;
-			apiClientFactory = apiClient;
+			this.apiClientFactory = apiClientFactory;
 
 			// Settings are copied once at construction. Edits in the view model reach settings
 			// only through the commands and subscriptions below.

@@ -9,10 +9,10 @@ namespace BELBEVIO.Intro
         {
             NavigationPage.SetHasNavigationBar(this, false);
             InitializeComponent();
-            var parentRowHeight = platformStyling.GetStatusBarHeight();
+            var statusBarHeight = platformStyling.GetStatusBarHeight();
             // Top padding equals the status bar height so content starts below it; the 20 keeps
             // the arrows off the bottom edge.
-            grid.Padding = new Thickness(0, parentRowHeight, 0, 20);
+            grid.Padding = new Thickness(0, statusBarHeight, 0, 20);
         }
     }
 }

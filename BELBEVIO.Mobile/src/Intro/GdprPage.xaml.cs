@@ -16,7 +16,7 @@ namespace BELBEVIO.Intro
             // One bar height cancels the negative margin, one clears the status bar; 24 gives 68.
             grid.Padding = new Thickness(20, 20 + barHeight * 2, 20, 20);
             // Pulls the background up behind the status bar.
-            grid.Margin = new Thickness(0, barHeight * -1, 0, 0); ;
+            grid.Margin = new Thickness(0, barHeight * -1, 0, 0);
         }
     }
 }

@@ -54,8 +54,6 @@ namespace BELBEVIO.Root
         /// </summary>
         private async Task ExitingAnimation()
         {
-            var asyncs = new List<Task>();
-
             var blowAwayLogo = this.Resources["blowAwayLogo"] as FadeOutAnimation;
             var blowAwayLabel = this.Resources["blowAwayLabel"] as FadeOutAnimation;
             var blowAwayIndicator = this.Resources["blowAwayIndicator"] as FadeOutAnimation;

@@ -7,7 +7,7 @@ using ReactiveUI;
 
 namespace BELBEVIO.Timeline
 {
-	public class EvaluationViewModel : ReactiveUI.ReactiveObject
+	public class EvaluationViewModel : ReactiveObject
 	{
 		#region Fields
 

@@ -77,8 +77,8 @@ namespace BELBEVIO.Timeline
 
         async void OnCancelled()
         {
-            var activityScaleInAnimation = Resources["activityScaleOutAnimation"] as ScaleToAnimation;
-            await activityScaleInAnimation.Begin();
+            var activityScaleOutAnimation = Resources["activityScaleOutAnimation"] as ScaleToAnimation;
+            await activityScaleOutAnimation.Begin();
         }
     }
 }

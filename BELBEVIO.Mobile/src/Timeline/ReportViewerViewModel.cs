@@ -38,11 +38,11 @@ namespace BELBEVIO.Timeline
             await Task.Delay(500);
 
             var report = await evalService.DownloadReport();
-            if (report.Item1)
+            if (report.success)
             {
                 // Html is set before the state change, so the view already has content when it
                 // switches to ShowReport.
-                Html = report.Item2;
+                Html = report.reason;
                 PageState = ReportPageState.ShowReport;
                 await Task.Delay(250);
                 PageState = ReportPageState.Done;

@@ -33,7 +33,7 @@ namespace BELBEVIO.Timeline
             // Disposing first stops a repeat OnAppearing from stacking subscriptions.
             warningSubscription?.Dispose();
             pageStatusSubscription?.Dispose();
-            warningSubscription = (BindingContext as TimelineViewModel).WhenAnyValue(x => x.ShowNotificationWarning)
+            warningSubscription = vm.WhenAnyValue(x => x.ShowNotificationWarning)
                                                      .Subscribe(async show =>
                                                      {
                                                          if (show)
@@ -46,7 +46,7 @@ namespace BELBEVIO.Timeline
                                                          }
                                                      });
 
-            pageStatusSubscription = (BindingContext as TimelineViewModel).WhenAnyValue(x => x.PageStatus)
+            pageStatusSubscription = vm.WhenAnyValue(x => x.PageStatus)
                                                      .Subscribe(async status =>
                                                      {
                                                          switch (status)
@@ -66,17 +66,16 @@ namespace BELBEVIO.Timeline
         {
             // Stores the status header's full height, margins and padding included, for the scroll
             // offset in Handle_Scrolled. It stays 0 until the first layout pass.
-            statusHeaderHeight = (sender as StackLayout).Height +
-                                    (sender as StackLayout).Margin.Top +
-                                    (sender as StackLayout).Margin.Bottom +
-                                    (sender as StackLayout).Padding.Top +
-                                    (sender as StackLayout).Padding.Bottom;
+            var statusHeader = sender as StackLayout;
+            statusHeaderHeight = statusHeader.Height +
+                                    statusHeader.Margin.Top +
+                                    statusHeader.Margin.Bottom +
+                                    statusHeader.Padding.Top +
+                                    statusHeader.Padding.Bottom;
         }
 
         private void Handle_Scrolled(object sender, ScrolledEventArgs e)
         {
-            var vm = BindingContext as TimelineViewModel;
-
             if (vm == null)
             {
                 return;
@@ -144,13 +143,13 @@ namespace BELBEVIO.Timeline
             }
 
             // The details fade resources live on the button's grandparent grid.
-            var grid = ((button.Parent as Grid).Parent as Grid);
+            var grid = (button.Parent as Grid).Parent as Grid;
 
             var fadeIn = grid.Resources["detailsFadeInAnimation"] as FadeInAnimation;
             var fadeOut = grid.Resources["detailsFadeOutAnimation"] as FadeToAnimation;
 
             // This is true only when the tapped item was just expanded.
-            if ((button.BindingContext as EvaluationItemViewModel).IsExpanded)
+            if (item.IsExpanded)
             {
                 await fadeIn.Begin();
             }

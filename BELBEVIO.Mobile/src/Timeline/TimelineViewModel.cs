@@ -152,11 +152,11 @@ namespace BELBEVIO.Timeline
 
                 // The most recently updated evaluation's reference number is stored for push
                 // handling; on an empty timeline nothing is written and any earlier value stays.
-                var activeRefNumber = wholeTimeline.OrderByDescending(x => x.DateUpdated).FirstOrDefault();
+                var latestEvaluation = wholeTimeline.OrderByDescending(x => x.DateUpdated).FirstOrDefault();
 
-                if (activeRefNumber != null)
+                if (latestEvaluation != null)
                 {
-                    await SecureStorage.SetAsync(PushConstants.ActiveRefNumber, activeRefNumber.ReferenceNumber);
+                    await SecureStorage.SetAsync(PushConstants.ActiveRefNumber, latestEvaluation.ReferenceNumber);
                 }
 
                 var timeline = wholeTimeline.OrderByDescending(x => x.DateUpdated).Select(eval => new EvaluationViewModel(eval)).ToList();
