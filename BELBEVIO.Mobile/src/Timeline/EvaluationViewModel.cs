@@ -60,7 +60,6 @@ namespace BELBEVIO.Timeline
 				PendingItems[i].Index = 100 + initialIndex + i;
 			}
 
-			initialIndex = 6;
 			for (var i = 0; i < (CompletedItems?.Length ?? 0); i++)
 			{
 				CompletedItems[i].Index = 300 + initialIndex + i;
